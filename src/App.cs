@@ -7,6 +7,10 @@ namespace CyneRen
 {
     public class App : Application
     {
+        // Code-only Application without App.xaml, so no Main is generated for it.
+        [STAThread]
+        public static void Main() => new App().Run();
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
