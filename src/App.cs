@@ -15,7 +15,7 @@ namespace CyneRen
         {
             base.OnStartup(e);
 
-            // SILENT MODE — когато exe-то се извиква за self-update.
+            // Silent mode: this exe is started for a self-update.
             if (e.Args.Contains("--silent-update"))
             {
                 // Without OnExplicitShutdown no window keeps the app alive, so the default mode
